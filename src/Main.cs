@@ -42,8 +42,8 @@ namespace PedestrianRiot
         {
             if (isRiot)
             {
-                // Get nearby peds 200 units around player
-                var nearbyPeds = World.GetNearbyPeds(Game.Player.Character, 200);
+                // Get nearby peds 100 units around player
+                var nearbyPeds = World.GetNearbyPeds(Game.Player.Character, 100);
 
                 for (int i = 0; i < nearbyPeds.Length; i++)
                 {
@@ -66,8 +66,8 @@ namespace PedestrianRiot
                             nearbyPeds[i].Task.FightAgainstHatedTargets(5000);
                             nearbyPeds[i].AlwaysKeepTask = true;
 
-                            // Generate random number between defined friendly chance from settings and 100
-                            int randNum = rand.Next(Settings.friendlyChance, 100 + 1);
+                            // Roll a percentage from 1 to 100 against the friendly chance from settings
+                            int randNum = rand.Next(1, 100 + 1);
                             // If random number is in the acceptable threshold, then...
                             if (randNum <= Settings.friendlyChance)
                             {
@@ -94,7 +94,7 @@ namespace PedestrianRiot
                 // This solves the issue with script spawned or Stingray spawned enemies never being dead, while also fixing issue of deleting entities when player is still within riot radius.
                 for (int i = 0; i < riotPeds.Count; i ++)
                 {
-                    // The 150 limit is below the 200 recruit radius, so peds are dropped only well
+                    // The 150 limit is above the 100 recruit radius, so peds are dropped only well
                     // outside the area where they are picked up.
                     if (riotPeds[i].IsDead)
                     {
