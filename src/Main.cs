@@ -101,14 +101,16 @@ namespace PedestrianRiot
                         riotPeds[i].CurrentBlip.Remove();
                         riotPeds[i].MarkAsNoLongerNeeded();
                         // Remove the relationship group from game so it doesn't stay
-                        World.RemoveRelationshipGroup(riotPeds[i].RelationshipGroup);
+                        if (riotPeds[i].RelationshipGroup != Game.Player.Character.RelationshipGroup)
+                            World.RemoveRelationshipGroup(riotPeds[i].RelationshipGroup);
                         riotPeds.RemoveAt(i);
                         i--;
                     }
                     else if (Game.Player.Character.Position.DistanceTo(riotPeds[i].Position) >= 150)
                     {
                         // Remove relationship group from game so it doesn't stay
-                        World.RemoveRelationshipGroup(riotPeds[i].RelationshipGroup);
+                        if (riotPeds[i].RelationshipGroup != Game.Player.Character.RelationshipGroup)
+                            World.RemoveRelationshipGroup(riotPeds[i].RelationshipGroup);
                         riotPeds[i].CurrentBlip.Remove();
                         riotPeds[i].Delete();
                         riotPeds.RemoveAt(i);
@@ -149,6 +151,8 @@ namespace PedestrianRiot
             {
                 // Stop the current playing alarm sound, using the supplied ID stored by a variable so we don't blow up everyone's eardrums
                 Function.Call(Hash.STOP_SOUND, alarmSoundID);
+                // Release the ID, as StartRiot gets a new one each time
+                Function.Call(Hash.RELEASE_SOUND_ID, alarmSoundID);
             }
 
             // Reset wanted level/police behavior

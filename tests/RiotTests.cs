@@ -152,12 +152,14 @@ namespace PedestrianRiot.Tests
         public void DeadRiotPedsAreLetGoAndFarOnesDeleted()
         {
             Press(Keys.J);
+            Ped[] friends = { Recruit(0, 5, 100), Recruit(-60, 5, 100) };
             Ped dying = World.CreatePed(new Vector3(0, 10, 0));
             Ped left = World.CreatePed(new Vector3(-60, 0, 0));
             Ped near = Recruit(0, -60, 0);
             int[] groups = { dying.RelationshipGroup, left.RelationshipGroup };
 
             dying.Kill();
+            friends[0].Kill();
             player.Position = new Vector3(100, 0, 0);
             Tick();
 
@@ -165,6 +167,7 @@ namespace PedestrianRiot.Tests
             Assert.False(left.Exists());
             Assert.True(near.Exists() && near.IsPersistent);
             Assert.DoesNotContain(groups, World.HatedGroups.ContainsKey);
+            Assert.True(World.HatedGroups.ContainsKey(player.RelationshipGroup));
         }
 
         [Fact]

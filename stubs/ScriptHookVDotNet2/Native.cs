@@ -1,5 +1,6 @@
 // Stand-in for the native calls of ScriptHookVDotNet2: each hash that src/ calls does its work
-// on the in-memory world. Sounds are written to the console as they start and stop.
+// on the in-memory world; audio banks and sound IDs need no loading or release. Sounds are
+// written to the console as they start and stop.
 using System;
 using System.Collections.Generic;
 
@@ -11,14 +12,13 @@ namespace GTA.Native
         GET_SOUND_ID,
         PLAY_SOUND_FROM_ENTITY,
         STOP_SOUND,
+        RELEASE_SOUND_ID,
         SET_PED_COMBAT_ATTRIBUTES,
         GET_HASH_KEY
     }
 
     public static class Function
     {
-        public static readonly HashSet<string> LoadedAudioBanks = new HashSet<string>();
-
         public static readonly Dictionary<int, string> PlayingSounds = new Dictionary<int, string>();
         static int lastSoundId;
 
@@ -31,9 +31,6 @@ namespace GTA.Native
         {
             switch (hash)
             {
-                case Hash.REQUEST_SCRIPT_AUDIO_BANK:
-                    LoadedAudioBanks.Add((string)arguments[0]);
-                    break;
                 case Hash.GET_SOUND_ID:
                     return (T)(object)++lastSoundId;
                 case Hash.PLAY_SOUND_FROM_ENTITY:

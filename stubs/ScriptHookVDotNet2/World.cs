@@ -86,11 +86,11 @@ namespace GTA
         }
 
         /// <summary>
-        /// Removes a group that AddRelationshipGroup made, and the relationships set on it.
+        /// Removes a group, the game's own too, and the relationships set on it.
         /// </summary>
         public static void RemoveRelationshipGroup(int group)
         {
-            if (group == PlayerGroup || group == AmbientGroup || !HatedGroups.Remove(group))
+            if (!HatedGroups.Remove(group))
             {
                 return;
             }
