@@ -31,7 +31,7 @@ namespace PedestrianRiot
         public Main()
         {
             // Precache alarm sound before use.
-            Function.Call(GTA.Native.Hash.REQUEST_SCRIPT_AUDIO_BANK, "ALARM_KLAXON_03", 0);
+            Function.Call(Hash.REQUEST_SCRIPT_AUDIO_BANK, "ALARM_KLAXON_03", 0);
 
             Tick += new EventHandler(OnTick);
             KeyDown += new KeyEventHandler(OnKeyDown);

@@ -33,7 +33,7 @@ namespace PedestrianRiot
             playAlarmSound = iniFile.GetValue<bool>("Settings", "PlayAlarmSound", true);
 
             // Load weapons from file to list for later use
-            string[] weaponConfigFile = System.IO.File.ReadAllLines("scripts/PedestrianRiotWeaponsConfig.cfg");
+            string[] weaponConfigFile = File.ReadAllLines("scripts/PedestrianRiotWeaponsConfig.cfg");
             for (int i = 0; i < weaponConfigFile.Length; i++)
             {
                 availableWeapons.Add(weaponConfigFile[i]);
